@@ -1,0 +1,58 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace PlatformTransmitCom
+{
+    /// <summary>
+    /// Order record passed between the trading platform and the connector. Several fields hold the
+    /// same quantity under different names, so a reader should check which one the sender filled.
+    /// </summary>
+    public class COM_Order
+    {
+        public string msAccount = "";
+        public string msAccountId = "";
+        public string msAccountLogin = "";
+        public string msAccountNumber = "";
+        /// <summary>
+        /// 99 marks a type code that was never set; test for it before treating the value as a real
+        /// enum code.
+        /// </summary>
+        public int meDealType = 99;
+        public double mdAverageFillPrice;
+        public double mdAvgFilledPrice;
+        public double mdAvgFillPrice;
+        public string msExecutionId = "";
+        public string msExpert = "";
+        public long mnDealTicket;
+        public DateTime mnFilledTime;
+        public double mdLots;
+        public string msInstrument = "";
+        public int meInstrumentType = 99;
+        public int meMarketPosition = 99;
+        public int meOrderAction = 99;
+        public string msOrderId = "";
+        public int meOrderType = 99;
+        public long mnOrderTicket;
+        public double mdPositionLots;
+        public int mnPositionQuantity;
+        public double mdPositionVolume;
+        public int mePositionType = 99;
+        public double mdPrice;
+        public int mnQuantity;
+        public int mePurpose = 99;
+        public int meSecurityType = 99;
+        public string msSymbol = "";
+        public int meSymbolCalcMode = 99;
+        public DateTime mnTime;
+        public double mdVolume;
+
+        /// <summary>
+        /// MemberwiseClone copies every field one for one. Strings are immutable and DateTime is a
+        /// value type, so changing a field on the copy leaves the original unchanged.
+        /// </summary>
+        public COM_Order Clone()
+        {
+            return (COM_Order) this.MemberwiseClone();
+        }
+    }
+}
