@@ -46,6 +46,51 @@ namespace PlatformTransmitCom
         public DateTime mnTime;
         public double mdVolume;
 
+        // The type fields above are int (99 = never set), so each group of codes is a set of int
+        // constants rather than an enum.
+        public static class OrderAction
+        {
+            public const int Buy = 0;
+            public const int BuyToCover = 1;
+            public const int Sell = 2;
+            public const int SellShort = 3;
+        }
+
+        public static class Purpose
+        {
+            public const int ToOpen = 0;
+            public const int ToClose = 1;
+        }
+
+        //MT4 order type codes
+        public static class OrderType
+        {
+            public const int Buy = 0;
+            public const int Sell = 1;
+            public const int BuyLimit = 2;
+            public const int SellLimit = 3;
+            public const int BuyStop = 4;
+            public const int SellStop = 5;
+        }
+
+        //MT5 deal types
+        public static class DealType
+        {
+            public const int Buy = 0;
+            public const int Sell = 1;
+        }
+
+        public static class SymbolCalcMode
+        {
+            public const int Forex = 0;
+            public const int CFD = 1;
+            public const int CFD_CurrencyPair = 2;
+            public const int CFD_RareCurrencyPair = 3;
+            public const int CFD_Index = 4;
+            public const int CFD_IndexBased = 5;
+            public const int CFD_Stock = 6;
+        }
+
         /// <summary>
         /// MemberwiseClone copies every field one for one. Strings are immutable and DateTime is a
         /// value type, so changing a field on the copy leaves the original unchanged.
