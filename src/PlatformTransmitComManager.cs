@@ -73,9 +73,9 @@ namespace PlatformTransmitCom
         /// Selects the base URL. The endpoint name is appended directly, so each base URL ends in
         /// '/'.
         /// </summary>
-        private bool mbSendToWebServerLive = true;  //To Live webservice. when false To Simulated webservice
+        public bool mbSendToWebServerLive = true;  //To Live webservice. when false To Simulated webservice
         private string msWebServiceName_Live = "https://platformtransmit-v2.service.example:8090/";
-        private string msWebServiceName_Simulated = "http://127.0.0.1:8088/";
+        public string msWebServiceName_Simulated = "http://127.0.0.1:8088/";
         /// <summary>
         /// Only logToPT reads this, for sources 4 to 7. If it is null, those branches return "" or
         /// the bare header.
