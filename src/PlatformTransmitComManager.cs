@@ -1814,20 +1814,30 @@ namespace PlatformTransmitCom
 
         public static void addToLogFile_DEBUG(string str)
         {
+            addToLogFile("DEBUG.log", str);
         }
 
 
 
         public static void addToLogFile_ACCOUNT(string str)
         {
+            addToLogFile("ACCOUNT.log", str);
         }
 
         public static void addToLogFile_ORDEREXE(string str)
         {
+            addToLogFile("ORDEREXE.log", str);
         }
 
         public static void addToLogFile_POSSYNC(string str)
         {
+            addToLogFile("POSSYNC.log", str);
+        }
+
+        //Appends one line, local time then str, to the log file in the platform's folder
+        private static void addToLogFile(string sFileName, string str)
+        {
+            File.AppendAllText(msFolder + "\\" + sFileName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + str + Environment.NewLine);
         }
 
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using PlatformTransmitCom;
 using Xunit;
 
@@ -52,6 +53,27 @@ namespace PlatformTransmitCom.Tests
             PlatformTransmitComManager pManager = new PlatformTransmitComManager(3, false);
 
             Assert.Equal("C2 | CLIENT | STARTED | Sim101", pManager.logToPT("Sim101", LogType.ACCOUNT_PT_Start));
+        }
+
+        [Fact]
+        public void LogMethodsAppendATimedLineToTheirOwnFiles()
+        {
+            TestFolder.Use();
+            PlatformTransmitComManager.addToLogFile_DEBUG("DEBUG text");
+            PlatformTransmitComManager.addToLogFile_ACCOUNT("ACCOUNT text");
+            PlatformTransmitComManager.addToLogFile_ORDEREXE("ORDEREXE text");
+            PlatformTransmitComManager.addToLogFile_POSSYNC("POSSYNC text");
+            PlatformTransmitComManager.addToLogFile_POSSYNC("POSSYNC again");
+
+            foreach (string sName in new[] { "DEBUG", "ACCOUNT", "ORDEREXE", "POSSYNC" })
+            {
+                string sFile = PlatformTransmitComManager.msFolder + "\\" + sName + ".log";
+                string[] asLines = File.ReadAllLines(sFile);
+                File.Delete(sFile);
+
+                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d \| " + sName + " text$", asLines[0]);
+                Assert.Equal(sName == "POSSYNC" ? 2 : 1, asLines.Length);
+            }
         }
 
         [Fact]
