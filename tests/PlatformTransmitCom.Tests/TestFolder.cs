@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using PlatformTransmitCom;
 using Xunit;
@@ -11,15 +10,16 @@ namespace PlatformTransmitCom.Tests
 {
     internal static class TestFolder
     {
-        // Points the shared folder and ini path at a new temporary folder. A manager's constructor
-        // sets both again, so call this after the managers are made.
-        public static string Use()
+        // Points the shared folder and ini path at an emptied temporary folder. A manager's
+        // constructor sets both again, so call this after the managers are made.
+        public static void Use()
         {
-            string sFolder = Path.Combine(Path.GetTempPath(), "ptc-" + Guid.NewGuid().ToString("N"));
+            string sFolder = Path.Combine(Path.GetTempPath(), "PlatformTransmitCom.Tests");
+            if (Directory.Exists(sFolder))
+                Directory.Delete(sFolder, true);
             Directory.CreateDirectory(sFolder);
             PlatformTransmitComManager.msFolder = sFolder;
             PlatformTransmitComManager.msIniFile = Path.Combine(sFolder, "PlatformTransmitConfig.ini");
-            return sFolder;
         }
     }
 }
