@@ -197,9 +197,11 @@ namespace PlatformTransmitCom
 
             if (nIndex >= 0)
             {
-                // The old line runs up to the next newline. If the key sits on the last line with
-                // no newline after it, nIndex2 is -1 and that value is left as it was.
-                int nIndex2=fileData.IndexOf(Environment.NewLine, nIndex);
+                // The old line runs up to the next CR or LF, or to the end of the file when the key
+                // sits on the last line with no line end after it.
+                int nIndex2=fileData.IndexOfAny(new char[] { '\r', '\n' }, nIndex);
+                if (nIndex2 < 0)
+                    nIndex2 = fileData.Length;
                 if (nIndex2 >= 0)
                 {
                     msLastValue = fileData.Substring(nIndex, nIndex2 - nIndex);
@@ -210,6 +212,9 @@ namespace PlatformTransmitCom
             }
             else
             {
+                // A last line with no line end gets one first, so the key starts a line of its own.
+                if (fileData.Length > 0 && !fileData.EndsWith("\n"))
+                    fileData += Environment.NewLine;
                 fileData = fileData + msValueToChange + Environment.NewLine;
             }
 
@@ -222,7 +227,9 @@ namespace PlatformTransmitCom
 
             if (nIndex >= 0)
             {
-                int nIndex2 = fileData.IndexOf(Environment.NewLine, nIndex);
+                int nIndex2 = fileData.IndexOfAny(new char[] { '\r', '\n' }, nIndex);
+                if (nIndex2 < 0)
+                    nIndex2 = fileData.Length;
                 if (nIndex2 >= 0)
                 {
                     msLastValue = fileData.Substring(nIndex, nIndex2 - nIndex);
@@ -231,6 +238,9 @@ namespace PlatformTransmitCom
             }
             else
             {
+                // A last line with no line end gets one first, so the key starts a line of its own.
+                if (fileData.Length > 0 && !fileData.EndsWith("\n"))
+                    fileData += Environment.NewLine;
                 fileData = fileData + msValueToChange + Environment.NewLine;
             }
 
@@ -1226,6 +1236,7 @@ namespace PlatformTransmitCom
             else
                 sURL = this.msWebServiceName_Simulated + sName;
 
+            HttpWebResponse httpResponse = null;
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(sURL);
@@ -1242,7 +1253,7 @@ namespace PlatformTransmitCom
                     streamWriter.Close();
                 }
 
-                var httpResponse = (HttpWebResponse)request.GetResponse();
+                httpResponse = (HttpWebResponse)request.GetResponse();
                 Stream aaa = httpResponse.GetResponseStream();
                 // With no readable body the result stays false and msLastError stays empty.
                 if (aaa == null || !aaa.CanRead)
@@ -1277,7 +1288,7 @@ namespace PlatformTransmitCom
 
                         nIndex = readerLine.IndexOf("ErrorDescription", StringComparison.InvariantCultureIgnoreCase);
                         if (nIndex > 0)
-                            nIndex2 = readerLine.IndexOf("\"", nIndex + "ErrorDescription".Length + 4);
+                            nIndex2 = readerLine.IndexOf("\"", nIndex + "ErrorDescription".Length + 3);
                         else
                             nIndex2 = -1;
 
@@ -1287,9 +1298,9 @@ namespace PlatformTransmitCom
                         // Slice math assumes the reply is compact, as in "ErrorDescription":"abc".
                         // The value starts 19 characters after the E (16 for the name plus the
                         // three characters ":"). Example: with the E at index 10, the value starts
-                        // at 29. The closing quote is searched from 30; if it is found at 32, the
-                        // length is 32-10-16-4+1 = 3, which gives "abc". Any space around the
-                        // colon shifts these offsets.
+                        // at 29. The closing quote is searched from 29, so an empty value ends at
+                        // once; if it is found at 32, the length is 32-10-16-4+1 = 3, which gives
+                        // "abc". Any space around the colon shifts these offsets.
                         msLastError = readerLine.Substring(nIndex + "ErrorDescription".Length + 4 - 1, nIndex2 - nIndex - "ErrorDescription".Length - 4 + 1);
                         break;
                     }
@@ -1301,6 +1312,12 @@ namespace PlatformTransmitCom
                 bOk = false;
                 msLastError = se.Message;
                 string msMessage = se.Message + Environment.NewLine + se.Source + Environment.NewLine + se.StackTrace;
+            }
+            finally
+            {
+                // Also releases the connection when reading the reply throws
+                if (httpResponse != null)
+                    httpResponse.Close();
             }
 
             // Any message that contains the stop text is collapsed to exactly that text. The Send

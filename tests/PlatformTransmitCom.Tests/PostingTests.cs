@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Text.Json;
+using System.Threading.Tasks;
 using PlatformTransmitCom;
 using Xunit;
 
@@ -113,6 +116,27 @@ namespace PlatformTransmitCom.Tests
 
             Assert.Equal(new[] { false, false, true, true, true, false }, lstResults.Select(s => s == "NOK"));
             Assert.All(new[] { 0, 1, 5 }, i => Assert.NotEqual("", lstResults[i]));
+        }
+
+        [Fact]
+        public void AnEmptyDescriptionFollowedByFurtherKeysLeavesNoError()
+        {
+            HttpListener pListener = new HttpListener();
+            string sAddress = "http://127.0.0.1:" + Server.FreePort() + "/";
+            pListener.Prefixes.Add(sAddress);
+            pListener.Start();
+            Task.Run(() =>
+            {
+                HttpListenerContext pContext = pListener.GetContext();
+                byte[] abAnswer = Encoding.UTF8.GetBytes("{\"OK\":true,\"ErrorTitle\":\"\",\"ErrorDescription\":\"\",\"ElapsedTime\":\"0.012\"}\n");
+                pContext.Response.OutputStream.Write(abAnswer, 0, abAnswer.Length);
+                pContext.Response.Close();
+            });
+            PlatformTransmitComManager pManager = Server.Use(new PlatformTransmitComManager(4, "9.5", 5), "key-empty");
+            pManager.msWebServiceName_Simulated = sAddress;
+
+            Assert.Equal("", pManager.SendOrderData_TS9(new COM_Order { msSymbol = "EURUSD" }));
+            pListener.Close();
         }
 
         [Fact]
