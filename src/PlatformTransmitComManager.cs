@@ -202,13 +202,10 @@ namespace PlatformTransmitCom
                 int nIndex2=fileData.IndexOfAny(new char[] { '\r', '\n' }, nIndex);
                 if (nIndex2 < 0)
                     nIndex2 = fileData.Length;
-                if (nIndex2 >= 0)
-                {
-                    msLastValue = fileData.Substring(nIndex, nIndex2 - nIndex);
-                    // Replace swaps every occurrence of the old "key: value" text in the file, not
-                    // only the first.
-                    fileData = fileData.Replace(msLastValue, msValueToChange);
-                }
+                msLastValue = fileData.Substring(nIndex, nIndex2 - nIndex);
+                // Replace swaps every occurrence of the old "key: value" text in the file, not
+                // only the first.
+                fileData = fileData.Replace(msLastValue, msValueToChange);
             }
             else
             {
@@ -230,15 +227,11 @@ namespace PlatformTransmitCom
                 int nIndex2 = fileData.IndexOfAny(new char[] { '\r', '\n' }, nIndex);
                 if (nIndex2 < 0)
                     nIndex2 = fileData.Length;
-                if (nIndex2 >= 0)
-                {
-                    msLastValue = fileData.Substring(nIndex, nIndex2 - nIndex);
-                    fileData = fileData.Replace(msLastValue, msValueToChange);
-                }
+                msLastValue = fileData.Substring(nIndex, nIndex2 - nIndex);
+                fileData = fileData.Replace(msLastValue, msValueToChange);
             }
             else
             {
-                // A last line with no line end gets one first, so the key starts a line of its own.
                 if (fileData.Length > 0 && !fileData.EndsWith("\n"))
                     fileData += Environment.NewLine;
                 fileData = fileData + msValueToChange + Environment.NewLine;
