@@ -8,7 +8,6 @@ using System.IO;
 using System.Reflection;
 using System.Globalization;
 
-using System.Runtime.CompilerServices;
 
 
 
