@@ -1246,15 +1246,15 @@ namespace PlatformTransmitCom
                 }
 
                 httpResponse = (HttpWebResponse)request.GetResponse();
-                Stream aaa = httpResponse.GetResponseStream();
+                Stream responseStream = httpResponse.GetResponseStream();
                 // With no readable body the result stays false and msLastError stays empty.
-                if (aaa == null || !aaa.CanRead)
+                if (responseStream == null || !responseStream.CanRead)
                 {
                     httpResponse.Close();
                     return bOk;
                 }
 
-                StreamReader reader = new StreamReader(aaa);
+                StreamReader reader = new StreamReader(responseStream);
                 string readerLine = "";
                 int nIndex = 0;
                 int nIndex2 = 0;
@@ -1494,9 +1494,9 @@ namespace PlatformTransmitCom
         /// </summary>
         private Int64 getDateTimeTransformed(DateTime dt)
         {
-            TimeZoneInfo localZone = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+            TimeZoneInfo easternZone = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
 
-            return TimeZoneInfo.ConvertTimeFromUtc(dt.ToUniversalTime(), localZone).Ticks;
+            return TimeZoneInfo.ConvertTimeFromUtc(dt.ToUniversalTime(), easternZone).Ticks;
         }
 
 
