@@ -305,7 +305,7 @@ namespace PlatformTransmitCom
 		{
 			// The list is cleared after the send whatever the response, so a failed batch has to
 			// be added again.
-			string resp = SendPositionData_TS9(activeAccounts, mPositionsDataToSend);;
+			string resp = SendPositionData_TS9(activeAccounts, mPositionsDataToSend);
 
 			mPositionsDataToSend.Clear();
 
@@ -315,7 +315,7 @@ namespace PlatformTransmitCom
 		internal string SendPositionData_TS10(
 			string activeAccounts)
 		{
-			string resp = SendPositionData_TS10(activeAccounts, mPositionsDataToSend);;
+			string resp = SendPositionData_TS10(activeAccounts, mPositionsDataToSend);
 
 			mPositionsDataToSend.Clear();
 
@@ -325,7 +325,7 @@ namespace PlatformTransmitCom
 		internal string SendPositionData_MT4(
 			string activeAccounts)
 		{
-			string resp = SendPositionData_MT4(activeAccounts, mPositionsDataToSend);;
+			string resp = SendPositionData_MT4(activeAccounts, mPositionsDataToSend);
 
 			mPositionsDataToSend.Clear();
 
@@ -335,7 +335,7 @@ namespace PlatformTransmitCom
 		internal string SendPositionData_MT5(
 			string activeAccounts)
 		{
-			string resp = SendPositionData_MT5(activeAccounts, mPositionsDataToSend);;
+			string resp = SendPositionData_MT5(activeAccounts, mPositionsDataToSend);
 
 			mPositionsDataToSend.Clear();
 
