@@ -833,8 +833,8 @@ namespace PlatformTransmitCom
 
         public string SendPositionData_TS9(string sActiveAccounts, List<COM_Position> positions)
         {
-            // Same back-off, account rule and return convention as SendPositionData_TS9. Only the
-            // per-position fields differ.
+            // Same back-off as SendPositionData_NT7. The accounts arrive as one string, and the
+            // result is the reply text rather than a code.
             msLastError = "";
 
             if (!this.mbSendPositions)
