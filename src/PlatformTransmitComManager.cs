@@ -1250,7 +1250,6 @@ namespace PlatformTransmitCom
                 // With no readable body the result stays false and msLastError stays empty.
                 if (responseStream == null || !responseStream.CanRead)
                 {
-                    httpResponse.Close();
                     return bOk;
                 }
 
@@ -1297,7 +1296,6 @@ namespace PlatformTransmitCom
                         break;
                     }
                 }
-                httpResponse.Close();
             }
             catch (SystemException se)
             {
@@ -1307,7 +1305,7 @@ namespace PlatformTransmitCom
             }
             finally
             {
-                // Also releases the connection when reading the reply throws
+                // Closes the response on every path, also when reading the reply throws
                 if (httpResponse != null)
                     httpResponse.Close();
             }

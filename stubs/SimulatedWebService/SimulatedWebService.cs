@@ -38,12 +38,7 @@ public class SimulatedWebService
         new Thread(listen) { IsBackground = true }.Start();
     }
 
-    public void Stop()
-    {
-        mpListener.Close();
-    }
-
-    // Answers one request at a time until the listener is closed
+    // Answers one request at a time while the listener runs
     private void listen()
     {
         while (true)
